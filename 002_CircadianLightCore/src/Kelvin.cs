@@ -25,7 +25,7 @@ public static class Kelvin
     /// <paramref name="kelvin"/>'s white point — red, green and blue gains, encoded, the strongest
     /// at 1 — clamped to <see cref="Min"/> and <see cref="Max"/>.
     /// </summary>
-    public static WhitePoint ToWhitePoint(double kelvin)
+    public static WhitePoint ToWhitePoint(this double kelvin)
     {
         kelvin = Math.Clamp(kelvin, Min, Max);
         var (r, g, b) = LinearRgb(kelvin);

@@ -97,7 +97,10 @@ public static class TimeZonePlaces
     /// 6.38° apart, not 353.62°.
     /// </summary>
     public static Place Nearest(double latitude, double longitude) =>
-        Zones.Value.Values.Distinct().MinBy(p => Distance(p.Latitude, p.Longitude, latitude, longitude));
+        Places.MinBy(p => Distance(p.Latitude, p.Longitude, latitude, longitude));
+
+    /// <summary>Every distinct place of the table, aliases folded.</summary>
+    internal static IEnumerable<Place> Places => Zones.Value.Values.Distinct();
 
     /// <summary>Great-circle distance in kilometers.</summary>
     public static double Distance(double lat1, double lon1, double lat2, double lon2)
