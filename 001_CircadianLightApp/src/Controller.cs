@@ -277,7 +277,9 @@ internal sealed class Controller
     // Checked against the same update service the other tools use. Quiet when there's
     // nothing to say, and at most weekly.
 
-    private const string LatestUrl = "https://updates.example/api/software/latest?tool=circadian-light";
+    // CIRCADIANLIGHT_UPDATE_URL points the check elsewhere, e.g. at a server on this machine.
+    private static readonly string LatestUrl = Environment.GetEnvironmentVariable("CIRCADIANLIGHT_UPDATE_URL")
+        ?? "https://updates.example/api/software/latest?tool=circadian-light";
 
     private sealed record LatestRelease(string Version, string Page);
 

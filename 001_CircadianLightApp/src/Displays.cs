@@ -9,15 +9,13 @@ internal static class Displays
     public static IDisplayAdjuster Create() =>
         OperatingSystem.IsWindows() ? new WindowsGamma()
         : OperatingSystem.IsMacOS() ? new MacGamma()
-        : throw new PlatformNotSupportedException(
-            "Circadian Light runs on Windows and macOS.");
+        : new StandInDisplay();
 
     /// <summary>Fullscreen and idle watching. OS details live where the platform does.</summary>
     public static ISystemWatch Watch() =>
         OperatingSystem.IsWindows() ? new WindowsWatch()
         : OperatingSystem.IsMacOS() ? new MacWatch()
-        : throw new PlatformNotSupportedException(
-            "Circadian Light runs on Windows and macOS.");
+        : new StandInWatch();
 
     /// <summary>For the messages that name the limiting system</summary>
     public static string Os => OperatingSystem.IsMacOS() ? "Mac" : "Windows";

@@ -30,11 +30,11 @@ internal static class NudgeWindow
     /// </summary>
     public static string Name(NudgeKind kind) => kind switch
     {
-        NudgeKind.Daylight => "Morning daylight",
-        NudgeKind.FirstCoffee => "First coffee",
-        NudgeKind.LastCoffee => "Last coffee",
+        NudgeKind.MorningDaylight => "Morning daylight",
+        NudgeKind.CoffeeStart => "First coffee",
+        NudgeKind.CoffeeCutoff => "Last coffee",
         NudgeKind.WindDown => "Wind-down",
-        NudgeKind.Eyes => "Change focus",
+        NudgeKind.EyeFocus => "Change focus",
         NudgeKind.Breathe => "Breathe",
         NudgeKind.Walk => "Take a walk",
         NudgeKind.Water => "Drink water",
@@ -69,11 +69,11 @@ internal static class NudgeWindow
         Current?.Close();
         var body = Card.Body(kind switch
         {
-            NudgeKind.Daylight => "Get outside for 10 minutes if you can. Daylight early in the day is the clearest signal there is to your body clock.",
-            NudgeKind.FirstCoffee => "If you drink coffee or tea, now's a good time for the first one of the day.",
-            NudgeKind.LastCoffee => "About 8 hours to bed. Caffeine lingers for hours, so decaf or water from here on leaves it time to wear off.",
+            NudgeKind.MorningDaylight => "Get outside for 10 minutes if you can. Daylight early in the day is the clearest signal there is to your body clock.",
+            NudgeKind.CoffeeStart => "If you drink coffee or tea, now's a good time for the first one of the day.",
+            NudgeKind.CoffeeCutoff => "About 8 hours to bed. Caffeine lingers for hours, so decaf or water from here on leaves it time to wear off.",
             NudgeKind.WindDown => "About 90 minutes to bed. The screen is warming. A good time to wrap up and jot down tomorrow's first job.",
-            NudgeKind.Eyes => $"Look at something far away, out a window if you can… {eyeSeconds}",
+            NudgeKind.EyeFocus => $"Look at something far away, out a window if you can… {eyeSeconds}",
             NudgeKind.Breathe => "A slow minute of breathing?",
             NudgeKind.Walk => "Get up and walk for a few minutes. To the kitchen and back counts.",
             NudgeKind.Water => "Time for a glass of water.",
@@ -98,14 +98,14 @@ internal static class NudgeWindow
             AddButton("Breathe for a minute", () => { window.Close(); breathe(); });
         }
         // Every card gets a dismiss button; only its label changes with the kind.
-        AddButton(kind switch { NudgeKind.Eyes => "Skip", NudgeKind.Breathe => "Not now", _ => "OK" }, window.Close);
+        AddButton(kind switch { NudgeKind.EyeFocus => "Skip", NudgeKind.Breathe => "Not now", _ => "OK" }, window.Close);
 
         // Collected so the Closed handler stops whichever timer was started, whether the card
         // closes from a button, the countdown or the auto-dismiss, and no timer keeps ticking
         // against a closed window.
         var timers = new List<DispatcherTimer>();
         window.Closed += (_, _) => timers.ForEach(t => t.Stop());
-        if (kind == NudgeKind.Eyes)
+        if (kind == NudgeKind.EyeFocus)
         {
             // The count is a timer, not a timed wait, so the card stays responsive while it counts down.
             var left = eyeSeconds;

@@ -227,6 +227,48 @@ internal sealed class SettingsWindow : Window
 
     public TabControl Tabs { get; }
 
+    /// <summary>Every control from <paramref name="settings"/>: the reverse of what Draft and Save read.</summary>
+    private void Load(Settings settings)
+    {
+        Schedule s = settings.Schedule;
+        _wake.Text = $"{s.Wake:HH:mm}";
+        _bed.Text = $"{s.Bed:HH:mm}";
+        bool custom = s.Place is not null && !Place.Cities.Contains(s.Place);
+        _place.SelectedItem = s.Place is null ? NoPlace : custom ? CustomPlace : s.Place;
+        _lat.Text = custom ? s.Place!.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture) : "";
+        _lon.Text = custom ? s.Place!.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture) : "";
+        _customRow.IsVisible = custom;
+
+        _weekend.IsChecked = s.WeekendWake is not null || s.WeekendBed is not null;
+        _weekendWake.Text = $"{s.WeekendWake ?? s.Wake:HH:mm}";
+        _weekendBed.Text = $"{s.WeekendBed ?? s.Bed:HH:mm}";
+        _weekendWake.IsEnabled = _weekendBed.IsEnabled = _weekend.IsChecked == true;
+
+        _shift.IsChecked = s.Move is not null;
+        _shiftWake.Text = $"{s.Move?.ToWake ?? s.Wake:HH:mm}";
+        _shiftBed.Text = $"{s.Move?.ToBed ?? s.Bed:HH:mm}";
+        _shiftStep.SelectedItem = s.Move?.MinutesPerDay ?? 60;
+        _shiftStep.IsEnabled = _shiftBed.IsEnabled = _shiftWake.IsEnabled = _shift.IsChecked == true;
+
+        SetColours(s);
+        _apps.Text = string.Join("\n", settings.PauseForApps);
+
+        foreach (var (kind, (on, every)) in _interval)
+        {
+            Reminder reminder = settings.Nudges.Interval(kind)!;
+            on.IsChecked = reminder.On;
+            every.SelectedItem = reminder.Minutes;
+            every.IsEnabled = reminder.On;
+        }
+        foreach (var (kind, box) in _daily) box.IsChecked = settings.Nudges.Daily(kind);
+        _eyeSeconds.SelectedItem = settings.Nudges.EyeFocusSeconds;
+        _eyeSeconds.IsEnabled = settings.Nudges.EyeFocus.On;
+
+        _startAtLogin.IsChecked = _app.Watch.StartsAtLogin;
+        _hotkey.IsChecked = settings.PauseHotkey;
+        _updates.IsChecked = settings.CheckForUpdates;
+    }
+
     private Control DayTab()
     {
         _place.ItemsSource = new object[] { NoPlace }.Concat(Place.Cities).Append(CustomPlace).ToList();
@@ -578,7 +620,7 @@ internal sealed class SettingsWindow : Window
         Schedule? schedule = Draft();
         if (schedule is null)
         {
-            Toast.Show("Not saved: " + _problem.Text, warning: true);
+            Toast.Show("Not saved: " + _problem.Text, warn: true);
             return;
         }
 
@@ -591,7 +633,7 @@ internal sealed class SettingsWindow : Window
             Nudges = new NudgeSettings
             {
                 WindDown = _daily[NudgeKind.WindDown].IsChecked == true,
-                MorningDaylight = _daily[NudgeKind.Morning].IsChecked == true,
+                MorningDaylight = _daily[NudgeKind.MorningDaylight].IsChecked == true,
                 CoffeeStart = _daily[NudgeKind.CoffeeStart].IsChecked == true,
                 CoffeeCutoff = _daily[NudgeKind.CoffeeCutoff].IsChecked == true,
                 EyeFocus = Interval(NudgeKind.EyeFocus),
@@ -618,7 +660,7 @@ internal sealed class SettingsWindow : Window
             }
             catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or System.Security.SecurityException)
             {
-                Toast.Show("Couldn't change starting at sign-in: " + ex.Message, warning: true);
+                Toast.Show("Couldn't change starting at sign-in: " + ex.Message, warn: true);
                 _startAtLogin.IsChecked = _app.Watch.StartsAtLogin;
             }
         }
@@ -627,7 +669,7 @@ internal sealed class SettingsWindow : Window
         string place = schedule.Place is null ? "" : ", " + schedule.Place.Name;
         if (!_app.Save($"Saved: wake {schedule.Wake:HH:mm}, bed {schedule.Bed:HH:mm}{place}, {schedule.Profile} colours.{autostart}")) return;
         if (settings.PauseHotkey != old.PauseHotkey) _app.ApplyHotkey();
-        _app.Tick(retry: false);
+        _app.Tick(checkNudges: false);
     }
 
     private void TogglePreview()
@@ -650,7 +692,7 @@ internal sealed class SettingsWindow : Window
             if (++step > (24 * 60) / 6) { StopPreview(); return; }
             DateTime at = start.AddMinutes(step * 6);
             _app.Preview = Curve.At(schedule, at, sunset);
-            _app.Tick(retry: false);
+            _app.Tick(checkNudges: false);
             _status.Text = $"Preview {at:HH:mm}: {_app.Current.Kelvin:F0} K · {_app.Current.Brightness:P0}";
         };
         _previewTimer.Start();
@@ -662,6 +704,6 @@ internal sealed class SettingsWindow : Window
         _previewTimer = null;
         _preview.Content = "Preview my day";
         _app.Preview = null;
-        _app.Tick(retry: false);
+        _app.Tick(checkNudges: false);
     }
 }

@@ -14,7 +14,7 @@ using CircadianLight.Core;
 namespace CircadianLight.App;
 
 /// Dev-only: render every Settings tab and the two new windows to PNG (README screenshots).
-/// Only runs with --save-screenshots, so it has no effect on the app proper.
+/// Only runs with --shots FOLDER, so it has no effect on the app proper.
 internal static class Shots
 {
     public static async Task Run(Controller app, string folder)
