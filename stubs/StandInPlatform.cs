@@ -3,10 +3,11 @@
  * gamma ramps this app drives, nor a foreground window or idle time it reads. This stands in for
  * the display hardware and the system watch so the app runs here:
  *  - StandInDisplay.Apply writes the white point and brightness it would set to display.txt in the
- *    app folder, and Restore writes the neutral one;
- *  - StandInWatch reads the app in front, full screen and idle seconds from watch.txt in the app
- *    folder, lines "app=NAME", "fullscreen=true", "idle=SECONDS", which a tester writes; starting
- *    at sign-in is the marker file login.txt.
+ *    app folder, and Restore writes the neutral one; a line "strength=0.5" in watch.txt makes it a
+ *    display that takes only that much of the change;
+ *  - StandInWatch reads the app in front, full screen, idle seconds and the system's night mode
+ *    from watch.txt in the app folder, lines "app=NAME", "fullscreen=true", "idle=SECONDS",
+ *    "nightmode=true", which a tester writes; starting at sign-in is the marker file login.txt.
  */
 using System.Globalization;
 using CircadianLight.Core;
@@ -19,18 +20,20 @@ internal sealed class StandInDisplay : IDisplayAdjuster
 
     public IReadOnlyList<DisplayResult> Apply(Target target)
     {
-        Write(target);
-        return [new DisplayResult("Stand-in display", 1)];
+        var strength = double.TryParse(StandInWatch.Read("strength"), CultureInfo.InvariantCulture, out var s) ? s : 1;
+        Write(target, strength);
+        return [new DisplayResult("Stand-in display", strength)];
     }
 
-    public void Restore() => Write(new Target(Kelvin.Max, 1));
+    public void Restore() => Write(new Target(Kelvin.Max, 1), 1);
 
-    private static void Write(Target target)
+    private static void Write(Target target, double strength)
     {
-        var white = target.WhitePoint;
+        var white = target.WhitePoint.Scaled(strength);
+        var brightness = 1 + (target.Brightness - 1) * strength;
         Directory.CreateDirectory(AppPaths.Folder);
         System.IO.File.WriteAllText(File, string.Create(CultureInfo.InvariantCulture,
-            $"{target.Kelvin:F0} K {target.Brightness:F3} brightness, white point {white.R:F4} {white.G:F4} {white.B:F4}\n"));
+            $"{target.Kelvin:F0} K {brightness:F3} brightness, white point {white.R:F4} {white.G:F4} {white.B:F4}\n"));
     }
 }
 
@@ -46,8 +49,7 @@ internal sealed class StandInWatch : ISystemWatch
     public TimeSpan IdleTime() =>
         double.TryParse(Read("idle"), CultureInfo.InvariantCulture, out var seconds) ? TimeSpan.FromSeconds(seconds) : TimeSpan.Zero;
 
-    /// <summary>There is no system night mode here.</summary>
-    public bool? OsNightModeOn() => null;
+    public bool? OsNightModeOn() => Read("nightmode") is { } on ? on == "true" : null;
 
     public bool StartsAtLogin
     {
@@ -60,7 +62,7 @@ internal sealed class StandInWatch : ISystemWatch
         }
     }
 
-    private static string? Read(string key)
+    internal static string? Read(string key)
     {
         if (!System.IO.File.Exists(File)) return null;
         return System.IO.File.ReadLines(File).Select(l => l.Split('=', 2)).Where(p => p.Length == 2 && p[0].Trim() == key)
