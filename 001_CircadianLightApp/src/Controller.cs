@@ -538,7 +538,7 @@ internal sealed class Controller
         const double size = 32;
         const double render = 96;
 
-        var bitmap = new RenderTargetBitmap(new PixelSize((int)size, (int)size),
+        using var bitmap = new RenderTargetBitmap(new PixelSize((int)size, (int)size),
             new Vector(render, render));
 
         using (var dc = bitmap.CreateDrawingContext())

@@ -33,7 +33,7 @@ internal static class Log
             File.AppendAllText(AppPaths.LogFile,
                 $"{DateTime.Now:dd/MM/yyyy HH:mm:ss}  {message}{Environment.NewLine}");
         }
-        catch (IOException)
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
         }
     }

@@ -35,6 +35,8 @@ public class AppTests
         first.Exit();
         var later = Setup.Start(new Settings());
         Assert.Null(later.SettingsWindowForShots);
+        File.Delete(AppPaths.LogFile);
+        Directory.CreateDirectory(AppPaths.LogFile);
         later.Exit();
     }
 
