@@ -13,8 +13,8 @@ public static class Curve
     /// <summary>Desired colour temperature and brightness at <paramref name="now"/>: the day, evening, wind-down and night targets joined by eased ramps across the day block <paramref name="now"/> falls in. <paramref name="sunset"/>, when given, moves the start of the evening ramp to it, kept between six and four hours before bed. More than 24 hours into the block gives night.</summary>
     public static Target At(Schedule s, DateTime now, TimeOnly? sunset = null)
     {
-        var (wake, bedTime, bedStart) = Day(s, now);
-        var mins = (now - bedStart).TotalMinutes;
+        var (wake, bedTime, dayStart) = Day(s, now);
+        var mins = (now - dayStart).TotalMinutes;
         if (mins >= 24 * 60) return new(s.NightKelvin, s.NightBrightness);
         return Evaluate(s, wake, bedTime, mins, sunset);
     }
@@ -48,12 +48,12 @@ public static class Curve
     }
 
     /// <summary>The wake/bed pair of the day block <paramref name="now"/> falls in, and when that block began (its wake time): today's once today's wake has passed, otherwise yesterday's.</summary>
-    public static (TimeOnly Wake, TimeOnly Bed, DateTime BedStart) Day(Schedule s, DateTime now)
+    public static (TimeOnly Wake, TimeOnly Bed, DateTime DayStart) Day(Schedule s, DateTime now)
     {
         var today  = DateOnly.FromDateTime(now);
         var (wake, bed) = s.TimesOn(today);
-        var bedStart = today.ToDateTime(wake);
-        if (now >= bedStart) return (wake, bed, bedStart);
+        var dayStart = today.ToDateTime(wake);
+        if (now >= dayStart) return (wake, bed, dayStart);
         var (wakePrev, bedPrev) = s.TimesOn(today.AddDays(-1));
         return (wakePrev, bedPrev, today.AddDays(-1).ToDateTime(wakePrev));
     }
@@ -61,15 +61,15 @@ public static class Curve
     /// <summary>Is the user asleep at <paramref name="now"/>, i.e. past bed time in its day block?</summary>
     public static bool IsAsleep(Schedule s, DateTime now)
     {
-        var (wake, bed, bedStart) = Day(s, now);
-        return (now - bedStart).TotalMinutes >= MinutesAfter(wake, bed);
+        var (wake, bed, dayStart) = Day(s, now);
+        return (now - dayStart).TotalMinutes >= MinutesAfter(wake, bed);
     }
 
     /// <summary>Remaining awake minutes at <paramref name="now"/> in its day block; negative once asleep.</summary>
     public static double MinutesToBed(Schedule s, DateTime now)
     {
-        var (wake, bed, bedStart) = Day(s, now);
-        return MinutesAfter(wake, bed) - (now - bedStart).TotalMinutes;
+        var (wake, bed, dayStart) = Day(s, now);
+        return MinutesAfter(wake, bed) - (now - dayStart).TotalMinutes;
     }
 
     /// <summary>When the next wake falls — today's while it is still ahead, otherwise tomorrow's.</summary>

@@ -58,5 +58,5 @@ public static class Kelvin
     }
 
     /// <summary>Blackbody white at D65, the reference the gains are normalised to.</summary>
-    static readonly (double R, double G, double B) Reference = LinearRgb(6500);
+    static readonly (double R, double G, double B) Reference = LinearRgb(Max);
 }

@@ -79,9 +79,9 @@ public sealed class NudgeScheduler
             if (away && ResetByIdle.Contains(kind)) _minutes[kind] = 0;
             else if (!away) _minutes[kind] = _minutes.GetValueOrDefault(kind) + gap;
         if (quiet || away) return null;
-        var (wakes, goesOff, day) = Curve.Day(s, now);
+        var (wake, bed, day) = Curve.Day(s, now);
         var minutes = (now - day).TotalMinutes;
-        var left = Curve.MinutesAfter(wakes, goesOff) - minutes;
+        var left = Curve.MinutesAfter(wake, bed) - minutes;
         foreach (var kind in NudgeSettings.DailyKinds)
             if (n.Daily(kind) && _shownForDay.GetValueOrDefault(kind) != day
                 && kind switch

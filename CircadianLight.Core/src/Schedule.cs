@@ -45,7 +45,7 @@ public sealed record Schedule
         if (Move is { } move && AwakeProblem(move.ToWake, move.ToBed) is { } moveProblem)
             return "New times: " + moveProblem.ToLowerInvariant();
         if (Move is { MinutesPerDay: < 15 or > 180 }) return "Move by 15 to 180 minutes a day.";
-        if (new[] { DayKelvin, EveningKelvin, WindDownKelvin, NightKelvin }.Any(k => k is < 1700 or > 6500))
+        if (new[] { DayKelvin, EveningKelvin, WindDownKelvin, NightKelvin }.Any(k => k is < Kelvin.Min or > Kelvin.Max))
             return "Colour temperatures must be 1700–6500 K.";
         if (new[] { DayBrightness, EveningBrightness, WindDownBrightness, NightBrightness }.Any(b => b is < Curve.MinBrightness or > 1))
             return $"Brightness must be {Curve.MinBrightness:P0}–100%.";
