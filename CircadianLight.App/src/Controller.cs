@@ -15,7 +15,7 @@ namespace CircadianLight.App;
 /// <summary>Owns the schedule, the tray icon and the settings window.</summary>
 internal sealed class Controller
 {
-    private static readonly Target Neutral = new(6500, 1);
+    private static readonly Target Neutral = new(Kelvin.Max, 1);
     private static readonly string LimitHint = !OperatingSystem.IsWindows() ? ""
         : GammaRange.IsExpanded() ? ". Restart Windows to allow full warmth."
         : ". Reinstall with \"Allow full warmth\" ticked to lift it.";
@@ -473,7 +473,7 @@ internal sealed class Controller
         // The icon and tooltip change every tick (slowly, and only when the visible
         // colour does); the menu is rebuilt only when something in it would actually
         // read differently, since replacing it puts it away
-        var next = CircadianLight.Core.Curve.NextWake(Settings.Schedule, DateTime.Now);
+        var next = Curve.NextWake(Settings.Schedule, DateTime.Now);
         var key = StatusText + Paused + LimitNote + HotkeyKeys + next + UpdateAvailable;
         if (key == _menuKey)
             return;
@@ -503,7 +503,7 @@ internal sealed class Controller
         if (!Paused || Settings.PausedUntil!.Value < next)
         {
             var untilMorning = new NativeMenuItem($"Pause until morning ({next:HH:mm})");
-            untilMorning.Click += (_, _) => PauseUntil(CircadianLight.Core.Curve.NextWake(Settings.Schedule, DateTime.Now));
+            untilMorning.Click += (_, _) => PauseUntil(Curve.NextWake(Settings.Schedule, DateTime.Now));
             menu.Items.Add(untilMorning);
         }
 

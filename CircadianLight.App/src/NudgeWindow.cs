@@ -82,7 +82,7 @@ internal static class NudgeWindow
         });
         var buttons = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, HorizontalAlignment = HorizontalAlignment.Right };
 
-        global::Avalonia.Controls.StackPanel panel = new()
+        var panel = new StackPanel
         {
             Spacing = 10,
             Children = { Card.Title(Name(kind)), body, buttons },
@@ -157,7 +157,7 @@ internal static class NudgeWindow
     {
         Current?.Close();
         var buttons = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, HorizontalAlignment = HorizontalAlignment.Right };
-        global::Avalonia.Controls.StackPanel panel = new()
+        var panel = new StackPanel
         {
             Spacing = 10,
             Children = { Card.Title(title), Card.Body(text), buttons },

@@ -40,14 +40,14 @@ internal static class Probe
         try
         {
             // From 6500 K to 1700 K in 200 K steps is 25 temperatures, so 50 ramps in all.
-            for (var kelvin = 6500; kelvin >= 1700; kelvin -= 200)
+            for (var kelvin = Kelvin.Max; kelvin >= Kelvin.Min; kelvin -= 200)
             {
                 foreach (var intensity in new[] { 1.0, 0.8 })
                 {
                     var results = WindowsGamma.TryFull(new Target(kelvin, intensity)).ToList();
                     log.AppendLine($"{kelvin,5} K {intensity,4:P0}: " + string.Join("  |  ", results.Select(r => $"{r.Name}: {(r.Accepted ? "ok" : "REFUSED")}")));
                     // A short pause between ramps.
-                    System.Threading.Thread.Sleep(60);
+                    Thread.Sleep(60);
                 }
             }
             log.AppendLine("Strongest accepted with the search, per display:");

@@ -109,7 +109,7 @@ internal sealed class SettingsWindow : Window
                 // Start from where the screen is showing you today, so the shift
                 // continues from that point and no date is picked.
                 var today = DateOnly.FromDateTime(DateTime.Now);
-                (TimeOnly fromWake, TimeOnly fromBed) = _app.Settings.Schedule with { Move = null, Wake = wake, Bed = bed } is var s ? s.TimesOn(today) : default;
+                var (fromWake, fromBed) = (_app.Settings.Schedule with { Move = null, Wake = wake, Bed = bed }).TimesOn(today);
                 if (fromWake == newWake && fromBed == newBed) return Bad("The new times are the same as today's.");
                 move = new MovePlan(today, fromWake, fromBed, newWake, newBed, per);
             }
@@ -147,35 +147,35 @@ internal sealed class SettingsWindow : Window
         _shiftWake = new TextBox { Width = 80 };
         _shiftBed = new TextBox { Width = 80 };
         _shiftStep = new ComboBox { ItemsSource = new[] { 30, 60, 90 }, Width = 80 };
-        _shiftText = new TextBlock { TextWrapping = Avalonia.Media.TextWrapping.Wrap };
+        _shiftText = new TextBlock { TextWrapping = TextWrapping.Wrap };
         _strip = new Canvas { Width = StripWidth, Height = 54 };
         _profile = new ComboBox { Width = 200 };
-        _profileText = new TextBlock { Opacity = 0.7, TextWrapping = Avalonia.Media.TextWrapping.Wrap };
+        _profileText = new TextBlock { Opacity = 0.7, TextWrapping = TextWrapping.Wrap };
         _kelvin = new Slider[4]; _bright = new Slider[4];
         _kelvinLabel = new TextBlock[4]; _brightLabel = new TextBlock[4];
-        _apps = new TextBox { AcceptsReturn = true, Height = 140, TextWrapping = Avalonia.Media.TextWrapping.NoWrap };
+        _apps = new TextBox { AcceptsReturn = true, Height = 140, TextWrapping = TextWrapping.NoWrap };
         _recent = new ComboBox { Width = 260, PlaceholderText = "Apps you've used recently" };
         _eyeSeconds = new ComboBox { ItemsSource = new[] { 3, 5, 10, 20 }, Width = 70 };
         _startAtLogin = new CheckBox();
         _hotkey = new CheckBox();
         _updates = new CheckBox { Content = "Check for new versions once a week" };
-        _problem = new TextBlock { Foreground = Red, TextWrapping = Avalonia.Media.TextWrapping.Wrap };
-        _status = new TextBlock { TextWrapping = Avalonia.Media.TextWrapping.Wrap, Opacity = 0.75 };
-        _warning = new TextBlock { Foreground = Red, TextWrapping = Avalonia.Media.TextWrapping.Wrap };
+        _problem = new TextBlock { Foreground = Red, TextWrapping = TextWrapping.Wrap };
+        _status = new TextBlock { TextWrapping = TextWrapping.Wrap, Opacity = 0.75 };
+        _warning = new TextBlock { Foreground = Red, TextWrapping = TextWrapping.Wrap };
         _preview = new Button { Content = "Preview my day" };
         _save = new Button { Content = "Save" }; _save.Classes.Add("accent");
 
-        _customRow = new StackPanel { Orientation = Avalonia.Layout.Orientation.Horizontal, Spacing = 8 };
+        _customRow = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
         _customRow.Children.Add(Spacer());
         _customRow.Children.Add(new TextBlock { Text = "Latitude", VerticalAlignment = VerticalAlignment.Center });
         _customRow.Children.Add(_lat);
         _customRow.Children.Add(new TextBlock { Text = "Longitude", VerticalAlignment = VerticalAlignment.Center });
         _customRow.Children.Add(_lon);
 
-        var say = new StackPanel { Margin = new Thickness(24, 20), Spacing = 12 };
-        say.Children.Add(new StackPanel
+        var root = new StackPanel { Margin = new Thickness(24, 20), Spacing = 12 };
+        root.Children.Add(new StackPanel
         {
-            Orientation = Avalonia.Layout.Orientation.Horizontal, Spacing = 12,
+            Orientation = Orientation.Horizontal, Spacing = 12,
             Children =
             {
                 new Image
@@ -199,17 +199,17 @@ internal sealed class SettingsWindow : Window
             new TabItem { Header = "New times", Content = ShiftTab() },
         } };
         Tabs = tabs;
-        say.Children.Add(tabs);
-        say.Children.Add(_strip);
-        say.Children.Add(_problem);
-        say.Children.Add(_warning);
-        say.Children.Add(_status);
-        say.Children.Add(new StackPanel
+        root.Children.Add(tabs);
+        root.Children.Add(_strip);
+        root.Children.Add(_problem);
+        root.Children.Add(_warning);
+        root.Children.Add(_status);
+        root.Children.Add(new StackPanel
         {
-            Orientation = Avalonia.Layout.Orientation.Horizontal, Spacing = 8, HorizontalAlignment = HorizontalAlignment.Right,
+            Orientation = Orientation.Horizontal, Spacing = 8, HorizontalAlignment = HorizontalAlignment.Right,
             Children = { _preview, _save },
         });
-        Content = say;
+        Content = root;
 
         Load(app.Settings);
         _save.Click += (_, _) => Save();
@@ -286,7 +286,7 @@ internal sealed class SettingsWindow : Window
             Redraw();
         };
 
-        var weekendsRow = new StackPanel { Orientation = Avalonia.Layout.Orientation.Horizontal, Spacing = 8 };
+        var weekendsRow = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8 };
         weekendsRow.Children.Add(new TextBlock { Text = "Weekends", Width = LabelWidth, VerticalAlignment = VerticalAlignment.Center });
         weekendsRow.Children.Add(_weekend);
         weekendsRow.Children.Add(Hint("wake"));
@@ -327,7 +327,7 @@ internal sealed class SettingsWindow : Window
         for (int i = 0; i < 4; i++)
         {
             grid.RowDefinitions.Add(new(GridLength.Auto));
-            _kelvin[i] = new Slider { Minimum = 1700, Maximum = 6500, TickFrequency = 100, IsSnapToTickEnabled = true };
+            _kelvin[i] = new Slider { Minimum = Kelvin.Min, Maximum = Kelvin.Max, TickFrequency = 100, IsSnapToTickEnabled = true };
             _bright[i] = new Slider { Minimum = 30, Maximum = 100, TickFrequency = 5, IsSnapToTickEnabled = true };
             _kelvinLabel[i] = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
             _brightLabel[i] = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
@@ -370,7 +370,7 @@ internal sealed class SettingsWindow : Window
         return Panel(
             Body("Colours go back to normal while one of these apps is in front, for photo, video and print work. One per line; part of the app's name is enough."),
             _apps,
-            new StackPanel { Orientation = Avalonia.Layout.Orientation.Horizontal, Spacing = 8, Children = { _recent, add } },
+            new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, Children = { _recent, add } },
             new Separator(),
             _startAtLogin,
             _hotkey,
@@ -402,7 +402,7 @@ internal sealed class SettingsWindow : Window
             if (kind == NudgeKind.EyeFocus)
             {
                 grid.Children.Add(Cell(Hint("for"), row, 4));
-                grid.Children.Add(Cell(new StackPanel { Orientation = Avalonia.Layout.Orientation.Horizontal, Spacing = 6, Children = { _eyeSeconds, Hint("s") } }, row, 5));
+                grid.Children.Add(Cell(new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6, Children = { _eyeSeconds, Hint("s") } }, row, 5));
             }
             row++;
         }
@@ -465,7 +465,7 @@ internal sealed class SettingsWindow : Window
 
     private static StackPanel Row(string label, Control input, Control? after = null)
     {
-        var row = new StackPanel { Orientation = Avalonia.Layout.Orientation.Horizontal, Spacing = 12 };
+        var row = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 12 };
         row.Children.Add(new TextBlock { Text = label, Width = LabelWidth, VerticalAlignment = VerticalAlignment.Center });
         row.Children.Add(input);
         if (after is not null) row.Children.Add(after);
@@ -479,10 +479,10 @@ internal sealed class SettingsWindow : Window
         Text = text,
         Opacity = 0.6,
         VerticalAlignment = VerticalAlignment.Center,
-        TextWrapping = Avalonia.Media.TextWrapping.Wrap,
+        TextWrapping = TextWrapping.Wrap,
     };
 
-    private static TextBlock Body(string text) => new() { Text = text, TextWrapping = Avalonia.Media.TextWrapping.Wrap };
+    private static TextBlock Body(string text) => new() { Text = text, TextWrapping = TextWrapping.Wrap };
 
     private static Control Cell(Control c, int row, int column)
     {
@@ -682,8 +682,8 @@ internal sealed class SettingsWindow : Window
         // every tenth of a second.
         var sun = Controller.SunTimes(schedule.Place);
         TimeOnly? sunset = sun?.Sunset;
-        (var prevWake, _) = schedule.TimesOn(DateOnly.FromDateTime(DateTime.Now));
-        DateTime start = DateTime.Today + prevWake.ToTimeSpan();
+        (var wake, _) = schedule.TimesOn(DateOnly.FromDateTime(DateTime.Now));
+        DateTime start = DateTime.Today + wake.ToTimeSpan();
         int step = 0;
         _preview.Content = "Stop preview";
         _previewTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(100) };

@@ -23,7 +23,7 @@ internal static class Shots
         foreach (var f in Directory.GetFiles(folder, "0*.png"))     // clear stale shots (don't delete unrelated files)
             File.Delete(f);
         // The shots show a fixed place, not wherever this computer happens to be
-        Whereabouts.UseSample(new CircadianLight.Core.Place("Near Melbourne", -37.81, 144.96), "Australia/Melbourne");
+        Whereabouts.UseSample(new Place("Near Melbourne", -37.81, 144.96), "Australia/Melbourne");
 
         // The tabs' graphs show real colours, so the night's plan has to be up before we draw
         app.ShowSettings();
